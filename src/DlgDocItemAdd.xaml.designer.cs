@@ -1,0 +1,608 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using DorriVan.BL;
+
+namespace DorriVan {
+    
+    
+    /// <summary>
+    /// DlgDocItemAdd
+    /// </summary>
+    public class DlgDocItemAdd : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+        
+        private DODocumentItem tempItem;
+        private DOProduct pro;
+        private bool changeCount = false;
+        private string taxItem = "";
+        private bool hasItems = false;
+        
+		#line 9 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Label label1;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 10 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Label label2;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 12 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Label label3;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 13 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Label label4;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 14 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.TextBox txtProNr;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 15 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.TextBox txtQty;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 16 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.TextBox txtUnit;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 17 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.TextBox txtProName;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 19 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Button btSure;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 20 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Button btCancle;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 23 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Label label5;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 24 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Label label6;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 25 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Label label7;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 26 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Label label8;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 28 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.TextBox txtSpec;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 29 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.TextBox txtPrice;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 30 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.TextBox txtValue;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 31 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.TextBox txtTax;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 32 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Label label9;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 33 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Label label10;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 34 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.TextBox txtTaxRate;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 36 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.Button btProSel;
+        
+		#line default
+		#line hidden
+        
+        
+		#line 38 "..\..\DlgDocItemAdd.xaml"
+        internal System.Windows.Controls.TextBox txtIncludeTax;
+        
+		#line default
+		#line hidden
+        
+		private bool _contentLoaded;
+        
+        public DODocumentItem Item
+        {
+            get
+            {
+                return tempItem;
+            }
+            set
+            {
+                tempItem = value;
+                txtIncludeTax.Text = tempItem.IncludeTax ? "含税" : "不含税";
+                txtTaxRate.Text = tempItem.TaxRate.ToString();
+                if (tempItem.TaxRate != 0)
+                {
+                    hasItems = true;
+                }
+                txtQty.Text = tempItem.Quantity.ToString();
+                txtTax.Text = tempItem.Tax.ToString();
+                txtValue.Text = tempItem.Money.ToString();
+                txtPrice.Text = tempItem.Price.ToString();
+                txtProName.Text = tempItem.ProductName;
+                txtProNr.Text = tempItem.ProductNr;
+                txtSpec.Text = tempItem.Spec;
+                txtUnit.Text = tempItem.Unit;
+                taxItem = tempItem.TaxItem;
+                if (tempItem.ProductNr != null)
+                {
+                    if (pro == null)
+                    {
+                        pro = new DOProduct();
+                        pro.ProductNr = tempItem.ProductNr;
+                    }
+                }
+            }
+        }
+        
+        public DlgDocItemAdd()
+        {
+            InitializeComponent();
+        }
+        
+        private void btProSel_Click(object sender, RoutedEventArgs e)
+        {
+            DlgDocProSel dlg = new DlgDocProSel();
+            dlg.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            if (hasItems)
+            {
+                dlg.TaxRate = tempItem.TaxRate;
+            }
+            else
+            {
+                dlg.TaxRate = 0;
+            }
+            bool? result = dlg.ShowDialog();
+            if (result == true)
+            {
+                pro = dlg.Pro;
+                txtTaxRate.Text = pro.TaxRate.ToString();
+                txtProName.Text = pro.IssueProductName;
+                txtProNr.Text = pro.ProductNr;
+                txtSpec.Text = pro.Spec;
+                txtUnit.Text = pro.Unit;
+                taxItem = pro.TaxItem;
+                if (tempItem.IncludeTax)
+                {
+                    txtPrice.Text = pro.getIncPrice().ToString();
+                }
+                else
+                {
+                    txtPrice.Text = pro.getExPrice().ToString();
+                }
+                txtQty.Text = "1";
+                txtTax.Text = NumberUtil.mul(pro.getExPrice(), pro.TaxRate).ToString();
+                txtTaxRate.Text = pro.TaxRate.ToString();
+            }
+        }
+        
+        private void btSave_Click(object sender, RoutedEventArgs e)
+        {
+            addItem();
+        }
+        
+        private void ofClose()
+        {
+            Hide();
+        }
+        
+        private void addItem()
+        {
+            bool taxRateOk = true;
+            bool priceOk = true;
+            bool valueOk = true;
+            if (tempItem.TaxRate > 0)
+            {
+                if (!txtTaxRate.Text.Equals(tempItem.TaxRate.ToString()))
+                {
+                    MessageBox.Show("明细税率不一致！");
+                    taxRateOk = false;
+                    return;
+                }
+            }
+            if (tempItem.Price <= 0)
+            {
+                MessageBox.Show("单价应大于0！");
+                priceOk = false;
+            }
+            else
+            {
+                string value = txtValue.Text.Trim();
+                if (double.Parse(value) <= 0)
+                {
+                    MessageBox.Show("金额应大于0！");
+                    valueOk = false;
+                }
+                else if (taxRateOk && priceOk && valueOk)
+                {
+                    string name = txtProName.Text.Trim();
+                    string qty = txtQty.Text.Trim();
+                    string unit = txtUnit.Text.Trim();
+                    string spec = txtSpec.Text.Trim();
+                    string tax = txtTax.Text.Trim();
+                    string taxRate = txtTaxRate.Text.Trim();
+                    if (name.Length == 0)
+                    {
+                        MessageBox.Show("商品名称不能为空");
+                    }
+                    else if (qty.Length == 0)
+                    {
+                        MessageBox.Show("商品数量不能为空");
+                    }
+                    else if (value.Length == 0)
+                    {
+                        MessageBox.Show("金额不能为空");
+                    }
+                    else if (toDouble(taxRate) == 0)
+                    {
+                        MessageBox.Show("税率不能为0");
+                    }
+                    else
+                    {
+                        tempItem.ProductName = name;
+                        tempItem.ProductNr = pro.ProductNr;
+                        tempItem.Quantity = double.Parse(qty);
+                        tempItem.Unit = unit;
+                        tempItem.Spec = spec;
+                        tempItem.Money = Math.Round(double.Parse(value), 2);
+                        tempItem.Tax = Math.Round(double.Parse(tax), 2);
+                        tempItem.TaxItem = taxItem;
+                        tempItem.TaxRate = double.Parse(taxRate);
+                        tempItem.Price = Math.Round(tempItem.Price, 2);
+                        tempItem.Tax = Math.Round(tempItem.Tax, 2);
+                        DialogResult = true;
+                        ofClose();
+                    }
+                }
+            }
+        }
+        
+        private double toDouble(string doubleStr)
+        {
+            if ("-".Equals(doubleStr)) doubleStr = "0";
+            if (doubleStr.Length == 0) doubleStr = "0";
+            if (doubleStr.StartsWith(".")) doubleStr = "0" + doubleStr;
+            if (doubleStr.EndsWith(".")) doubleStr = doubleStr.Substring(0, doubleStr.LastIndexOf("."));
+            return double.Parse(doubleStr);
+        }
+        
+        private void setValueText(DODocumentItem item, TextBox text)
+        {
+            if (!txtQty.Equals(text)) txtQty.Text = item.Quantity.ToString();
+            if (!txtPrice.Equals(text)) txtPrice.Text = item.Price.ToString();
+            if (!txtValue.Equals(text)) txtValue.Text = item.Money.ToString();
+            if (!txtTax.Equals(text)) txtTax.Text = item.Tax.ToString();
+        }
+        
+        private double reCalTaxByValue(double value, double taxRate, bool isIncludeTax)
+        {
+            double tax = 0;
+            if (isIncludeTax)
+                tax = NumberUtil.sub(value, NumberUtil.div(value, NumberUtil.add(1, taxRate)));
+            else
+                tax = NumberUtil.mul(value, taxRate);
+            return tax;
+        }
+        
+        private void btCancle_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+            ofClose();
+        }
+        
+        private void txtQty_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            double qty = 0;
+            try
+            {
+                qty = toDouble(txtQty.Text);
+                if (qty != 1)
+                {
+                    changeCount = true;
+                }
+            }
+            catch (Exception)
+            {
+                setValueText(tempItem, null);
+                MessageBox.Show("数量必须为数字");
+                return;
+            }
+            if (qty <= 0)
+            {
+                setValueText(tempItem, null);
+                MessageBox.Show("数量必须大于零");
+            }
+            else if (changeCount)
+            {
+                tempItem.Quantity = qty;
+                tempItem.Money = NumberUtil.mul(tempItem.Price, qty);
+                tempItem.Tax = reCalTaxByValue(tempItem.Money, tempItem.TaxRate, tempItem.IncludeTax);
+                setValueText(tempItem, txtQty);
+            }
+        }
+        
+        private void txtPrice_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            double price = 0;
+            try
+            {
+                price = toDouble(txtPrice.Text);
+            }
+            catch (Exception)
+            {
+                setValueText(tempItem, null);
+                MessageBox.Show("单价必须为数字");
+                return;
+            }
+            if (price != 0)
+            {
+                changeCount = true;
+            }
+            if (changeCount)
+            {
+                if (price < 0)
+                {
+                    setValueText(tempItem, null);
+                    MessageBox.Show("单价必须大于零");
+                }
+                else
+                {
+                    tempItem.Price = price;
+                    tempItem.Money = NumberUtil.mul(tempItem.Price, tempItem.Quantity);
+                    tempItem.TaxRate = toDouble(txtTaxRate.Text);
+                    tempItem.Tax = reCalTaxByValue(tempItem.Money, tempItem.TaxRate, tempItem.IncludeTax);
+                    setValueText(tempItem, txtPrice);
+                }
+            }
+        }
+        
+        private void txtValue_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            double value = 0;
+            try
+            {
+                value = toDouble(txtValue.Text);
+                if (value != 0)
+                {
+                    changeCount = true;
+                }
+            }
+            catch (Exception)
+            {
+                setValueText(tempItem, null);
+                MessageBox.Show("金额必须为数字");
+                return;
+            }
+            if (changeCount)
+            {
+                if (value < 0)
+                {
+                    setValueText(tempItem, null);
+                    MessageBox.Show("金额必须大于零");
+                }
+                else
+                {
+                    tempItem.IsDiscountLine = false;
+                    tempItem.Money = value;
+                    tempItem.Price = NumberUtil.div(value, tempItem.Quantity);
+                    tempItem.Tax = reCalTaxByValue(tempItem.Money, tempItem.TaxRate, tempItem.IncludeTax);
+                    setValueText(tempItem, txtValue);
+                }
+            }
+        }
+        
+        /// <summary>
+        /// InitializeComponent
+        /// </summary>
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public void InitializeComponent() {
+            if (_contentLoaded) {
+                return;
+            }
+            _contentLoaded = true;
+            System.Uri resourceLocater = new System.Uri("/DorriVan;component/dlgdocitemadd.xaml", System.UriKind.Relative);
+            
+			#line 1 "..\..\DlgDocItemAdd.xaml"
+            System.Windows.Application.LoadComponent(this, resourceLocater);
+            
+			#line default
+			#line hidden
+        }
+        
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes")]
+        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification="Generated code.")]
+        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily", Justification="Generated code.")]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
+            switch (connectionId)
+            {
+            case 1:
+            this.label1 = ((System.Windows.Controls.Label)(target));
+            return;
+            case 2:
+            this.label2 = ((System.Windows.Controls.Label)(target));
+            return;
+            case 3:
+            this.label3 = ((System.Windows.Controls.Label)(target));
+            return;
+            case 4:
+            this.label4 = ((System.Windows.Controls.Label)(target));
+            return;
+            case 5:
+            this.txtProNr = ((System.Windows.Controls.TextBox)(target));
+            return;
+            case 6:
+            this.txtQty = ((System.Windows.Controls.TextBox)(target));
+            
+			#line 15 "..\..\DlgDocItemAdd.xaml"
+            this.txtQty.TextChanged += new System.Windows.Controls.TextChangedEventHandler(this.txtQty_TextChanged);
+            
+			#line default
+			#line hidden
+            return;
+            case 7:
+            this.txtUnit = ((System.Windows.Controls.TextBox)(target));
+            return;
+            case 8:
+            this.txtProName = ((System.Windows.Controls.TextBox)(target));
+            return;
+            case 9:
+            this.btSure = ((System.Windows.Controls.Button)(target));
+            
+			#line 19 "..\..\DlgDocItemAdd.xaml"
+            this.btSure.Click += new System.Windows.RoutedEventHandler(this.btSave_Click);
+            
+			#line default
+			#line hidden
+            return;
+            case 10:
+            this.btCancle = ((System.Windows.Controls.Button)(target));
+            
+			#line 20 "..\..\DlgDocItemAdd.xaml"
+            this.btCancle.Click += new System.Windows.RoutedEventHandler(this.btCancle_Click);
+            
+			#line default
+			#line hidden
+            return;
+            case 11:
+            this.label5 = ((System.Windows.Controls.Label)(target));
+            return;
+            case 12:
+            this.label6 = ((System.Windows.Controls.Label)(target));
+            return;
+            case 13:
+            this.label7 = ((System.Windows.Controls.Label)(target));
+            return;
+            case 14:
+            this.label8 = ((System.Windows.Controls.Label)(target));
+            return;
+            case 15:
+            this.txtSpec = ((System.Windows.Controls.TextBox)(target));
+            return;
+            case 16:
+            this.txtPrice = ((System.Windows.Controls.TextBox)(target));
+            
+			#line 29 "..\..\DlgDocItemAdd.xaml"
+            this.txtPrice.TextChanged += new System.Windows.Controls.TextChangedEventHandler(this.txtPrice_TextChanged);
+            
+			#line default
+			#line hidden
+            return;
+            case 17:
+            this.txtValue = ((System.Windows.Controls.TextBox)(target));
+            
+			#line 30 "..\..\DlgDocItemAdd.xaml"
+            this.txtValue.TextChanged += new System.Windows.Controls.TextChangedEventHandler(this.txtValue_TextChanged);
+            
+			#line default
+			#line hidden
+            return;
+            case 18:
+            this.txtTax = ((System.Windows.Controls.TextBox)(target));
+            return;
+            case 19:
+            this.label9 = ((System.Windows.Controls.Label)(target));
+            return;
+            case 20:
+            this.label10 = ((System.Windows.Controls.Label)(target));
+            return;
+            case 21:
+            this.txtTaxRate = ((System.Windows.Controls.TextBox)(target));
+            return;
+            case 22:
+            this.btProSel = ((System.Windows.Controls.Button)(target));
+            
+			#line 36 "..\..\DlgDocItemAdd.xaml"
+            this.btProSel.Click += new System.Windows.RoutedEventHandler(this.btProSel_Click);
+            
+			#line default
+			#line hidden
+            return;
+            case 23:
+            this.txtIncludeTax = ((System.Windows.Controls.TextBox)(target));
+            return;
+            }
+            this._contentLoaded = true;
+        }
+    }
+}

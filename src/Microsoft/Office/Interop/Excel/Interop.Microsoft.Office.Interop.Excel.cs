@@ -1,0 +1,3 @@
+namespace Microsoft.Office.Interop.Excel
+{
+}
