@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Excel;
 using DorriVan.BL;
 
 namespace DorriVan.CL

@@ -1,0 +1,10 @@
+CREATE TABLE tCustomer (CustomerId COUNTER PRIMARY KEY, CustomerNr TEXT(255), CustomerName TEXT(255), IssueName TEXT(255), CustomerTaxNr TEXT(255), CustomerAddressTel TEXT(255), CustomerBankNr TEXT(255), CustEmail TEXT(255), CustMemo TEXT(255));
+CREATE TABLE tProduct (ProductId COUNTER PRIMARY KEY, ProductNr TEXT(255), ProductName TEXT(255), IssueProductName TEXT(255), TaxItem TEXT(255), TaxRate DOUBLE, Spec TEXT(255), Unit TEXT(255), Price DOUBLE, IncludeTax YESNO);
+CREATE TABLE tDocument (DocumentId COUNTER PRIMARY KEY, DocumentNr TEXT(255), InvoiceType INTEGER, CreateDate DATETIME, CustomerNr TEXT(255), CustomerName TEXT(255), CustomerTaxNr TEXT(255), CustomerAddressTel TEXT(255), CustomerBankAccountNr TEXT(255), [Memo] TEXT(255), Payee TEXT(255), Checker TEXT(255), TaxRate DOUBLE, IncludeTax YESNO, Issued YESNO, DiscountValue DOUBLE, DiscountTax DOUBLE, DiscountRate DOUBLE);
+CREATE TABLE tDocumentItem (Sequence INTEGER, DocumentNr TEXT(255), ProductNr TEXT(255), ProductName TEXT(255), Spec TEXT(255), Unit TEXT(255), Quantity DOUBLE, Price DOUBLE, [Money] DOUBLE, Tax DOUBLE, IncludeTax YESNO, TaxItem TEXT(255), TaxRate DOUBLE, IsDiscountLine YESNO, DisValue DOUBLE, DisRate DOUBLE, DisTax DOUBLE, DisCount DOUBLE);
+CREATE TABLE tInvoice (Id COUNTER PRIMARY KEY, InvCode TEXT(255), InvNr INTEGER, InvType INTEGER, CustName TEXT(255), CustTaxCode TEXT(255), CustBankNr TEXT(255), CustAddrTel TEXT(255), InvDate DATETIME, DocNr TEXT(255), TotalValue DOUBLE, TotalTax DOUBLE, CreateDate DATETIME, IsCancel YESNO, IsRefund YESNO, [Memo] TEXT(255), Kpr TEXT(255), Fhr TEXT(255), Skr TEXT(255), Xfmc TEXT(255), Xfsh TEXT(255), Xfyhzh TEXT(255), Xfdzdh TEXT(255));
+CREATE TABLE tInvoiceItem (Sequence INTEGER, Id INTEGER, ItemName TEXT(255), Spec TEXT(255), Unit TEXT(255), Qty DOUBLE, Price DOUBLE, [Money] DOUBLE, TaxRate DOUBLE, Tax DOUBLE);
+CREATE TABLE tQuota (Qid COUNTER PRIMARY KEY, InvType INTEGER, MaxValue DOUBLE);
+CREATE TABLE tSysProperty (Id COUNTER PRIMARY KEY, prop_key TEXT(255), prop_val TEXT(255));
+INSERT INTO tQuota (InvType, MaxValue) VALUES (0, 10000);
+INSERT INTO tQuota (InvType, MaxValue) VALUES (2, 10000);
