@@ -131,7 +131,7 @@ namespace DorriVan.CL
 			string atr = "";
 			// CustomerAddressTel is used without a null check, unlike the other optional fields.
 			atr = d.CustomerAddressTel.Replace("\"", "");
-			// An existing code updates the row whose id is d.CustomerId. A new code inserts a row.
+			// An existing code updates the row found by that code. A new code inserts a row.
 			// Both paths return the affected row count.
 			if (old != null)
 			{
@@ -149,7 +149,7 @@ namespace DorriVan.CL
 				cmd.Parameters.Add("@CustEmail", OleDbType.Char).Value = d.CustEmail ?? "";
 				cmd.Parameters.Add("@CustomerBankNr", OleDbType.Char).Value = d.CustomerBankNr ?? "";
 				cmd.Parameters.Add("@CustMemo", OleDbType.Char).Value = d.CustMemo ?? "";
-				cmd.Parameters.Add("@CustomerId", OleDbType.Integer).Value = d.CustomerId;
+				cmd.Parameters.Add("@CustomerId", OleDbType.Integer).Value = old.CustomerId;
 				return cmd.ExecuteNonQuery();
 			}
 			else

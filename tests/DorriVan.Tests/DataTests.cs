@@ -42,11 +42,12 @@ namespace DorriVan.Tests
             Assert.Equal(1, m.Update(cust));
             Assert.Equal("91350200", m.FindDOByNr(nr).CustomerTaxNr);
 
-            cust.CustomerAddressTel = "厦门 0592";
-            Assert.Equal(1, m.InsertOrUpdate(cust));
+            // As the customer import calls it: a row read from a file, with no id.
+            DOCustomer imported = new DOCustomer { CustomerNr = nr, IssueName = "客户" + nr, CustomerAddressTel = "厦门 0592", CustomerBankNr = "", CustEmail = "", CustMemo = "" };
+            Assert.Equal(1, m.InsertOrUpdate(imported));
             Assert.Equal("厦门 0592", m.FindDO(cust.CustomerId).CustomerAddressTel);
-            DOCustomer added = new DOCustomer { CustomerNr = "\"" + nr + "B\"", IssueName = "", CustomerAddressTel = "", CustomerBankNr = "", CustEmail = "", CustMemo = "" };
-            Assert.Equal(1, m.InsertOrUpdate(added));
+            imported.CustomerNr = "\"" + nr + "B\"";
+            Assert.Equal(1, m.InsertOrUpdate(imported));
             int addedId = m.FindDOByNr(nr + "B").CustomerId;
 
             DataTable table = m.Find(like).Tables["tCustomer"];
