@@ -1,3 +1,4 @@
+using System.Text;
 using System.Windows;
 
 namespace DorriVan
@@ -7,5 +8,10 @@ namespace DorriVan
     /// </summary>
     public partial class App : System.Windows.Application
     {
+        public App()
+        {
+            // GB18030 and GBK, which the imports and the XML export use, come from this provider.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
     }
 }

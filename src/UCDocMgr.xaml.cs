@@ -284,12 +284,12 @@ namespace DorriVan
                 {
                     List<DODocument> dosToExport = new List<DODocument>();
                     List<DODocumentItem> items = null;
-                    MDocument m = new MDocument();
+                    MDocument mDoc = new MDocument();
 
                     for (int i = 0; i < cnt; i++)
                     {
                         current = (DODocument)(dataGrid1.SelectedItems[i]);
-                        items = m.FindItem(current.DocumentNr);
+                        items = mDoc.FindItem(current.DocumentNr);
                         // The whole Items list is replaced with fresh store items, unlike modify,
                         // which refills the list in place.
                         current.Items = items;

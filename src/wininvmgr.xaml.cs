@@ -126,6 +126,22 @@ namespace DorriVan
             }
         }
 
+        /// <summary>
+        /// Shows the first selected invoice with its lines, loaded from the store first.
+        /// </summary>
+        private void dataGrid1_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (dataGrid1.SelectedItems.Count > 0)
+            {
+                DOInvoice inv = (DOInvoice)(dataGrid1.SelectedItems[0]);
+                inv.Items = new MInvoice().FindItem(inv.Id);
+                DlgInvItems d = new DlgInvItems();
+                d.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                d.ModiInv = inv;
+                d.ShowDialog();
+            }
+        }
+
         private void btQuery_Click(object sender, RoutedEventArgs e)
         {
             DlgInvQuery dlg = new DlgInvQuery();
