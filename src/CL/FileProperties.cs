@@ -151,6 +151,10 @@ namespace DorriVan.CL
                     {
                         key += "#";
                     }
+                    // A comment or blank line keeps the whole line as its value, so that save
+                    // writes it back as it was read.
+                    if (key.StartsWith("#"))
+                        value = line;
                     this.Add(key, value);
                 }
             }
@@ -186,16 +190,8 @@ namespace DorriVan.CL
                 // 配置文件注释行 直接读取行 写入
                 if (key.StartsWith("#"))
                 {
-                    // A comment key with no value is written as the key itself; otherwise the
-                    // stored value is written as-is.
-                    if (value == "")
-                    {
-                        sw.WriteLine(key);
-                    }
-                    else
-                    {
-                        sw.WriteLine(value);
-                    }
+                    // A comment or blank line's value is the line itself.
+                    sw.WriteLine(value);
                 }
                 else
                 {
