@@ -80,7 +80,7 @@ namespace DorriVan.CL
                     precedesKeyValueSeparator = false;
                     precedingBackslash = false;
 
-                    // A comment line becomes a key holding the whole line, with an empty value.
+                    // A comment line becomes a key holding the whole line, and the line is its value.
                     if (line.StartsWith("#"))
                         idx = line.Length;
 
