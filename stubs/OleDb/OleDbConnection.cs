@@ -37,7 +37,7 @@ namespace System.Data.OleDb
                 foreach (string statement in script?.Split(';') ?? new string[0])
                 {
                     if (statement.Trim().Length > 0)
-                        Sqlite(statement, new List<OleDbParameter>(), null).ExecuteNonQuery();
+                        new OleDbCommand(statement, this).ExecuteNonQuery();
                 }
             }
             else if (provider.StartsWith("Microsoft.ACE.OLEDB"))
@@ -108,7 +108,8 @@ namespace System.Data.OleDb
             if (workbook != null)
                 return ReadSheet(workbook.GetSheet(Regex.Match(command.CommandText, @"\[(.*)\$\]").Groups[1].Value));
             DataTable table = new DataTable();
-            using (SqliteDataReader reader = Sqlite(command.CommandText, command.Parameters.Items, command.Transaction).ExecuteReader())
+            using (SqliteCommand sql = Sqlite(command.CommandText, command.Parameters.Items, command.Transaction))
+            using (SqliteDataReader reader = sql.ExecuteReader())
             {
                 for (int i = 0; i < reader.FieldCount; i++)
                     table.Columns.Add(reader.GetName(i), JetType(reader.GetDataTypeName(i)));
