@@ -68,8 +68,8 @@ namespace DorriVan.CL
         //将一个object值转为double
         private static Double getValue(Object o)
         {
-            // Strings parse with the current culture and throw on empty text; any other type must
-            // be a boxed double, since unboxing a boxed int throws InvalidCastException.
+            // Strings parse with the current culture and throw on empty text; any other number,
+            // such as a boxed int or double, is converted.
             if (o.GetType() == typeof(decimal))
             {
                 decimal _s = (decimal)o;
@@ -81,7 +81,7 @@ namespace DorriVan.CL
                 return Double.Parse(sv);
             }
             else
-            return (double)o;
+            return Convert.ToDouble(o);
 
         }
         

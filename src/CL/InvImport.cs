@@ -144,7 +144,7 @@ namespace DorriVan.CL
 
         /// <summary>
         /// Only the third row is checked; it must be the invoice category row, and its type seeds
-        /// invType for parse.
+        /// invType for parse, so each file starts from its own type.
         /// </summary>
         private void checkBeforeParse(List<String[]> lines)
         {
@@ -168,6 +168,10 @@ namespace DorriVan.CL
 		            if (t != null && t.Contains("普通发票"))
 		            {
 		            	invType = 2;
+		            }
+		            else
+		            {
+		            	invType = 0;
 		            }
                 }
             }

@@ -68,6 +68,7 @@ namespace DorriVan.CL
 				custDO.CustMemo = reader.GetString(8);
 				custs.Add(custDO);
 			}
+			reader.Close();
 			return custs;
 		}
         //根据Id查找客户表
@@ -91,9 +92,11 @@ namespace DorriVan.CL
                 custDO.IssueName = reader.GetString(6);
                 custDO.CustEmail = reader.GetString(7);
                 custDO.CustMemo = reader.GetString(8);
+                reader.Close();
                 return custDO;
             }
-            else return null;
+            reader.Close();
+            return null;
         }
         //根据Nr查找客户表
 		public DOCustomer FindDOByNr(string customerNr)
@@ -114,9 +117,11 @@ namespace DorriVan.CL
 				custDO.IssueName = reader.GetString(6);
 				custDO.CustEmail = reader.GetString(7);
 				custDO.CustMemo = reader.GetString(8);
+				reader.Close();
 				return custDO;
 			}
-			else return null;
+			reader.Close();
+			return null;
 		}
 
     
@@ -129,8 +134,8 @@ namespace DorriVan.CL
 			// A null short name is written back into d, so the caller's object is changed.
 			if (d.CustomerName == null) d.CustomerName = "";
 			string atr = "";
-			// CustomerAddressTel is used without a null check, unlike the other optional fields.
-			atr = d.CustomerAddressTel.Replace("\"", "");
+			// A null CustomerAddressTel is stored as an empty string, like the other optional fields.
+			atr = (d.CustomerAddressTel ?? "").Replace("\"", "");
 			// An existing code updates the row found by that code. A new code inserts a row.
 			// Both paths return the affected row count.
 			if (old != null)
@@ -158,12 +163,12 @@ namespace DorriVan.CL
 				OleDbCommand cmd = new OleDbCommand(strSql, this.Conn);
 				cmd.Parameters.Add("@CustomerNr", OleDbType.Char).Value = cnr;
 				cmd.Parameters.Add("@CustomerName", OleDbType.Char).Value = d.CustomerName;
-				cmd.Parameters.Add("@IssueName", OleDbType.Char).Value = d.IssueName;
+				cmd.Parameters.Add("@IssueName", OleDbType.Char).Value = d.IssueName ?? "";
 				cmd.Parameters.Add("@CustomerTaxNr", OleDbType.Char).Value = d.CustomerTaxNr == null ? "":d.CustomerTaxNr;
 				cmd.Parameters.Add("@CustomerAddressTel", OleDbType.Char).Value = atr;
-				cmd.Parameters.Add("@CustomerBankNr", OleDbType.Char).Value = d.CustomerBankNr;
-                cmd.Parameters.Add("@CustEmail", OleDbType.Char).Value = d.CustEmail;
-				cmd.Parameters.Add("@CustMemo", OleDbType.Char).Value = d.CustMemo;
+				cmd.Parameters.Add("@CustomerBankNr", OleDbType.Char).Value = d.CustomerBankNr ?? "";
+                cmd.Parameters.Add("@CustEmail", OleDbType.Char).Value = d.CustEmail ?? "";
+				cmd.Parameters.Add("@CustMemo", OleDbType.Char).Value = d.CustMemo ?? "";
 				return cmd.ExecuteNonQuery();
 			}
 		}
@@ -177,7 +182,7 @@ namespace DorriVan.CL
             OleDbCommand cmd = new OleDbCommand(strSql, this.Conn);
             cmd.Parameters.Add("@CustomerNr", OleDbType.Char).Value = d.CustomerNr;
             cmd.Parameters.Add("@CustomerName", OleDbType.Char).Value = d.CustomerName;
-            cmd.Parameters.Add("@IssueName", OleDbType.Char).Value =d.IssueName;
+            cmd.Parameters.Add("@IssueName", OleDbType.Char).Value =d.IssueName == null ? " ":d.IssueName;
             cmd.Parameters.Add("@CustomerTaxNr", OleDbType.Char).Value = d.CustomerTaxNr == null?" ":d.CustomerTaxNr;
             cmd.Parameters.Add("@CustomerAddressTel", OleDbType.Char).Value = d.CustomerAddressTel == null ? " ":d.CustomerAddressTel;
             cmd.Parameters.Add("@CustomerBankNr", OleDbType.Char).Value = d.CustomerBankNr== null ? " ":d.CustomerBankNr;

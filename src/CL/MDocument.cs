@@ -85,6 +85,7 @@ namespace DorriVan.CL
                 doc.DocumentId = dr.GetInt32(14);
                 docList.Add(doc);
             }
+            dr.Close();
             return docList;
         }
 
@@ -125,8 +126,10 @@ namespace DorriVan.CL
                      Issued=dr.GetBoolean(14)
                 };
 
+                dr.Close();
                 return doc;
             }
+            dr.Close();
             return null ;
         }
 
@@ -171,6 +174,7 @@ namespace DorriVan.CL
                     doItem.DisCount = dr.GetDouble(17);
                 docItemList.Add(doItem);
             }
+            dr.Close();
 
 
             return docItemList;

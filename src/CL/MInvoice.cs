@@ -51,6 +51,7 @@ namespace DorriVan.CL
                 invDO.Id = reader.GetInt32(13);
                 invs.Add(invDO);
             }
+            reader.Close();
             return invs;
         }
 
@@ -83,9 +84,11 @@ namespace DorriVan.CL
 				invDO.IsRefund = reader.GetBoolean(11);
 				invDO.IsCancel = reader.GetBoolean(12);
 				invDO.Id = reader.GetInt32(13);
+				reader.Close();
 				return invDO;
 			}
-			else return null;
+			reader.Close();
+			return null;
 		}
 
         /// <summary>
@@ -97,7 +100,7 @@ namespace DorriVan.CL
             List<DOInvoiceItem> items = new List<DOInvoiceItem>();
             string strSql = "select Id, Sequence, ItemName, Spec,Unit,Qty,Price,[Money], TaxRate,Tax From tInvoiceItem where Id=?";
             OleDbCommand cmd = new OleDbCommand(strSql, this.Conn);
-            cmd.Parameters.Add("@Id", OleDbType.Char).Value = docId;
+            cmd.Parameters.Add("@Id", OleDbType.Integer).Value = docId;
             OleDbDataReader reader = cmd.ExecuteReader();
             while (reader.Read())
             {
@@ -114,6 +117,7 @@ namespace DorriVan.CL
                 item.Tax = reader.GetDouble(9);
                 items.Add(item);
             }
+            reader.Close();
             return items;
         }
 
@@ -201,19 +205,18 @@ namespace DorriVan.CL
             }
             catch (Exception ex)
             {
-                // After a rollback the original exception is rethrown. The outer catch then wraps
-                // it in a new Exception that carries only the message, so the caller does not
-                // receive the original exception type.
+                // After a rollback the original exception is rethrown as it was. If the rollback
+                // fails too, its message is thrown with the original exception as the inner one.
                 try
                 {
                     transaction.Rollback();
-                    throw ex;
                 }
                 catch (Exception exrb)
                 {
-                    Exception inner = new Exception(exrb.Message);
+                    Exception inner = new Exception(exrb.Message, ex);
                     throw inner;
                 }
+                throw;
             }
             return true;
         }

@@ -83,12 +83,13 @@ namespace DorriVan.CL
 
                 newprods.Add(pd);
             }
+            dr.Close();
             return  newprods;
         }
 		
 		/// <summary>
-		/// Empty strings replace a null ProductName, Spec or Unit before they are written. TaxItem
-		/// is derived from TaxRate.
+		/// Empty strings replace a null ProductName, Spec, Unit or IssueProductName before they are
+		/// written. TaxItem is derived from TaxRate.
 		/// </summary>
 		public int Insert(DOProduct prod)
 		{
@@ -116,7 +117,7 @@ namespace DorriVan.CL
 			cmd.Parameters.Add("@Price", OleDbType.Numeric).Value = prod.Price;
             cmd.Parameters.Add("@Spec", OleDbType.Char).Value = (prod.Spec == null ? "" : (object)prod.Spec);
             cmd.Parameters.Add("@Unit", OleDbType.Char).Value = (prod.Unit == null ? "" : (object)prod.Unit);
-            cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = prod.IssueProductName;
+            cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = (prod.IssueProductName == null ? "" : (object)prod.IssueProductName);
             cmd.Parameters.Add("@TaxItem", OleDbType.Char).Value = taxitem;
             cmd.Parameters.Add("@TaxRate", OleDbType.Numeric).Value = prod.TaxRate;
             cmd.Parameters.Add("@IncludeTax", OleDbType.Boolean).Value = prod.IncludeTax;
@@ -135,7 +136,7 @@ namespace DorriVan.CL
 			OleDbDataReader dr =  cmd.ExecuteReader();
 			if(dr.Read())
             {
-				return new DOProduct(){
+				DOProduct pro = new DOProduct(){
                     ProductId = dr.GetInt32(0),
                     ProductNr = dr.GetString(1),
                     ProductName = dr.GetString(2),
@@ -147,8 +148,11 @@ namespace DorriVan.CL
                     TaxRate = dr.GetDouble(8),
                     IncludeTax = dr.GetBoolean(9)
                 };
-			}else
-				return null;
+				dr.Close();
+				return pro;
+			}
+			dr.Close();
+			return null;
 		}
         /// <summary>
         /// Same as FindDO but keyed on ProductNr. If several rows share the number, only the first
@@ -162,7 +166,7 @@ namespace DorriVan.CL
 			OleDbDataReader dr =  cmd.ExecuteReader();
 			if(dr.Read())
             {
-				return new DOProduct(){
+				DOProduct pro = new DOProduct(){
                     ProductId = dr.GetInt32(0),
                     ProductNr = dr.GetString(1),
                     ProductName = dr.GetString(2),
@@ -174,8 +178,11 @@ namespace DorriVan.CL
                     TaxRate = dr.GetDouble(8),
                     IncludeTax = dr.GetBoolean(9)
                 };
-			}else
-				return null;
+				dr.Close();
+				return pro;
+			}
+			dr.Close();
+			return null;
 		}
 		
 		/// <summary>
@@ -275,9 +282,9 @@ namespace DorriVan.CL
                 cmd.Parameters.Add("@ProductNr", OleDbType.Char).Value = productNr;
                 cmd.Parameters.Add("@ProductName", OleDbType.Char).Value = prod.ProductName;
                 cmd.Parameters.Add("@Price", OleDbType.Numeric).Value = prod.Price;
-                cmd.Parameters.Add("@Spec", OleDbType.Char).Value = prod.Spec;
-                cmd.Parameters.Add("@Unit", OleDbType.Char).Value = prod.Unit;
-                cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = prod.IssueProductName;
+                cmd.Parameters.Add("@Spec", OleDbType.Char).Value = (prod.Spec == null ? "" : (object)prod.Spec);
+                cmd.Parameters.Add("@Unit", OleDbType.Char).Value = (prod.Unit == null ? "" : (object)prod.Unit);
+                cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = (prod.IssueProductName == null ? "" : (object)prod.IssueProductName);
                 cmd.Parameters.Add("@TaxItem", OleDbType.Char).Value = taxitem;
                 cmd.Parameters.Add("@TaxRate", OleDbType.Numeric).Value = prod.TaxRate;
                 cmd.Parameters.Add("@IncludeTax", OleDbType.Boolean).Value = prod.IncludeTax;

@@ -49,13 +49,18 @@ namespace DorriVan.Tests
             imported.CustomerNr = "\"" + nr + "B\"";
             Assert.Equal(1, m.InsertOrUpdate(imported));
             int addedId = m.FindDOByNr(nr + "B").CustomerId;
+            // A customer with no more than its code, added or imported.
+            Assert.Equal(1, m.Insert(new DOCustomer { CustomerNr = nr + "C" }));
+            Assert.Equal(1, m.InsertOrUpdate(new DOCustomer { CustomerNr = nr + "D" }));
 
             DataTable table = m.Find(like).Tables["tCustomer"];
-            Assert.Equal(2, table.Rows.Count);
+            Assert.Equal(4, table.Rows.Count);
             Assert.Equal("税号", table.Columns[4].ColumnName);
 
             Assert.True(m.Delete(cust.CustomerId));
             Assert.True(m.Delete(addedId));
+            Assert.True(m.Delete(m.FindDOByNr(nr + "C").CustomerId));
+            Assert.True(m.Delete(m.FindDOByNr(nr + "D").CustomerId));
             Assert.Null(m.FindDO(cust.CustomerId));
             Assert.Empty(m.FindCusts(like));
         }
@@ -84,15 +89,18 @@ namespace DorriVan.Tests
             changed.Price = 50;
             Assert.Equal(1, m.InsertOrUpdate(changed));
             Assert.Equal(50, m.FindDO(found.ProductId).Price);
-            Assert.Equal(1, m.InsertOrUpdate(new DOProduct { ProductNr = nr + "B", IssueProductName = "", Spec = "", Unit = "", TaxRate = 0.09 }));
+            Assert.Equal(1, m.InsertOrUpdate(new DOProduct { ProductNr = nr + "B", TaxRate = 0.09 }));
             Assert.Equal("", m.FindDOByNr(nr + "B").TaxItem);
+            Assert.Equal("", m.FindDOByNr(nr + "B").Spec);
+            Assert.Equal(1, m.Insert(new DOProduct { ProductNr = nr + "C", TaxRate = 0.13 }));
 
             DataTable table = m.Find(like).Tables["tProduct"];
-            Assert.Equal(2, table.Rows.Count);
+            Assert.Equal(3, table.Rows.Count);
             Assert.Equal("税率", table.Columns[5].ColumnName);
 
             Assert.True(m.Delete(found.ProductId));
             Assert.True(m.Delete(m.FindDOByNr(nr + "B").ProductId));
+            Assert.True(m.Delete(m.FindDOByNr(nr + "C").ProductId));
             Assert.Empty(m.FindPros(like));
         }
 

@@ -65,6 +65,9 @@ namespace DorriVan.Tests
 
             InvImport import = new InvImport();
             List<DOInvoice> invs = import.parse(import.readFile(file));
+            // Read again by the same importer, which ended on ordinary invoices: the file's own
+            // category row sets the type anew.
+            Assert.Equal(new[] { 0, 2 }, import.parse(import.readFile(file)).Select(i => i.InvType));
             File.Delete(file);
 
             Assert.Equal(2, invs.Count);
