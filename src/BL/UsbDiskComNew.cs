@@ -5,7 +5,8 @@ namespace DorriVan.BL
 {
     /// <summary>
     /// This is a thin wrapper over native exports in uDiskDLL.dll. Every call passes straight
-    /// through, and results go back to the caller unchecked.
+    /// through, and results go back to the caller unchecked, but for a failed drive-letter lookup,
+    /// which gives a zero letter.
     /// </summary>
     class UsbDiskComNew
     {
@@ -43,9 +44,10 @@ namespace DorriVan.BL
         /// <returns></returns>
         public byte[] GetCDROMLetter()
         {
-            // The bool result of the native call is discarded. On failure the buffer keeps
-            // whatever it held before.
-            GetCDROMLetterDLL(ref cLetter[0]);
+            // On failure the letter is zero, not whatever the buffer held before, so that callers
+            // see that no encrypted device was found.
+            if (!GetCDROMLetterDLL(ref cLetter[0]))
+                cLetter[0] = 0;
             return cLetter;
         }
 

@@ -65,10 +65,11 @@ namespace DorriVan.CL
             reqFTP.UsePassive = false; //建立一个主动连接
             // 打开一个文件流(System.IO.FileStream) 去读上传的文件
             FileStream fs = fileInf.OpenRead();
+            Stream strm = null;
             try
             {
                 // 把上传的文件写入流
-                Stream strm = reqFTP.GetRequestStream();
+                strm = reqFTP.GetRequestStream();
                 //每次读文件流的2KB
                 contentLen = fs.Read(buff, 0, buffLength);
                 // 流内容没有结束
@@ -79,14 +80,18 @@ namespace DorriVan.CL
                     // 每次读文件流的2KB
                     contentLen = fs.Read(buff, 0, buffLength);
                 }
-                // 关闭两个流
-                strm.Close();
-                fs.Close();
 
             }
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                // 关闭两个流: here, so that a failed upload leaves neither open.
+                fs.Close();
+                if (strm != null)
+                    strm.Close();
             }
         }
 
@@ -104,15 +109,15 @@ namespace DorriVan.CL
             FileStream outputStream = null;
             try
             {
-                // localPath is joined by plain concatenation and must end with a separator;
-                // "C:\in" + "a.txt" gives "C:\ina.txt". The local file is created or truncated
-                // before the server is contacted.
-                outputStream = new FileStream(localPath + localFileName, FileMode.Create);
                 string uri = "ftp://" + ftpServerIP + "/" + localFileName;
                 Connect(uri);//连接 
                 reqFTP.Method = WebRequestMethods.Ftp.DownloadFile; //下载文件
                 response = (FtpWebResponse)reqFTP.GetResponse();
                 ftpStream = response.GetResponseStream();
+                // localPath is joined by plain concatenation and must end with a separator;
+                // "C:\in" + "a.txt" gives "C:\ina.txt". The local file is created or truncated
+                // only once the server has answered with the file.
+                outputStream = new FileStream(localPath + localFileName, FileMode.Create);
                 long cl = response.ContentLength;
                 int bufferSize = 2048;
                 int readCount;
@@ -130,7 +135,7 @@ namespace DorriVan.CL
             catch (Exception ex)
             {
                 flag = false;
-                throw new Exception(ex.Message);
+                throw new Exception(ex.Message, ex);
             }
             finally
             {
@@ -158,13 +163,13 @@ namespace DorriVan.CL
             catch (Exception ex)
             {
                 flag = false;
-                throw new Exception(ex.Message);
+                throw new Exception(ex.Message, ex);
             }
             return flag;
         }
         /// <summary>
-        /// Returns false only for a non-ftp scheme. A WebException is written to the console and
-        /// true is still returned; the content is decoded as UTF-8 and only printed.
+        /// Returns false for a non-ftp scheme, and for a WebException, which is written to the
+        /// console; the content is decoded as UTF-8 and only printed.
         /// </summary>
         public bool DisplayFileFromServer(Uri serverUri)
         {
@@ -182,7 +187,8 @@ namespace DorriVan.CL
                 Console.WriteLine(fileString);
 
             }
-            catch (WebException e) { Console.WriteLine(e.ToString()); }
+            catch (WebException e) { Console.WriteLine(e.ToString()); return false; }
+            finally { request.Dispose(); }
             return true;
         }
     }

@@ -27,10 +27,10 @@ namespace DorriVan.CL
         //校验
         public String CheckPsw(String password)
         {
-            // The DLL writes the drive letter into a single byte; a zero byte means no private
-            // drive was found.
+            // The DLL writes the drive letter into a single byte; a failed call or a zero byte
+            // means no private drive was found.
             bool ret = GetCDROMLetterDLL(ref cLetter[0]);//获取光驱盘符
-            if (cLetter[0] == '\0')
+            if (!ret || cLetter[0] == '\0')
             {
                 return "获取私密盘信息失败！";
             }
@@ -64,7 +64,8 @@ namespace DorriVan.CL
             for (uint i = 2; i < 512; i++)
             {
                 byte[] sb2 = new byte[512];
-                bool ret = ResvAreaReadDLL(letter, i, 256, sb2);
+                // One 512-byte block a call, the size of sb2.
+                bool ret = ResvAreaReadDLL(letter, i, 1, sb2);
                 if (ret)
                 {
                     String s = new UnicodeEncoding().GetString(sb2, 0, sb2.Length);

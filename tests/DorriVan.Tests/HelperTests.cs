@@ -59,6 +59,10 @@ namespace DorriVan.Tests
                 Assert.Equal("密码不正确！", usb.CheckPsw("654321"));
                 Assert.Equal("", usb.CheckPsw("123456"));
                 Assert.Equal(payload, usb.GetData());
+                // The older layout: the text from block 2 on, ended by '*'.
+                Encoding.Unicode.GetBytes("旧数据*").CopyTo(disk, 1024);
+                File.WriteAllBytes(image, disk);
+                Assert.Equal("旧数据", usb.GetData1());
             }
             finally
             {
@@ -154,6 +158,11 @@ namespace DorriVan.Tests
                 string back = TempFolder();
                 Assert.Throws<Exception>(() => new FtpUpDown(server.Address, "dorri", "wrong").fileDownload(back, "settings.txt"));
                 Assert.False(new FtpUpDown(server.Address, "dorri", "secret").DisplayFileFromServer(new Uri("http://" + server.Address + "/settings.txt")));
+                Assert.False(new FtpUpDown(server.Address, "dorri", "secret").DisplayFileFromServer(new Uri("ftp://" + server.Address + "/missing.txt")));
+                // A refused upload leaves the local file closed.
+                File.WriteAllText(back + "invoices.xml", "<Kp/>");
+                Assert.Throws<WebException>(() => new FtpUpDown(server.Address, "dorri", "wrong").Upload(back + "invoices.xml"));
+                new FileStream(back + "invoices.xml", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
                 Directory.Delete(back, true);
             }
         }
