@@ -35,7 +35,7 @@ namespace DorriVan
             }
             catch (System.Exception ex)
             {
-                MessageBox.Show("保存失败", ex.Message);
+                MessageBox.Show(ex.Message, "保存失败");
             }
         }
 

@@ -46,8 +46,8 @@ namespace DorriVan
         /// the rate over up to DisCount preceding items.
         /// </summary>
         private void btDisSave_Click(object sender, RoutedEventArgs e) {
-            // Throws on non-numeric text; only positive amounts pass.
-            if (double.Parse(txtDisValue.Text) <= 0) {
+            // Empty text counts as 0; only positive amounts pass.
+            if (toDouble(txtDisValue.Text) <= 0) {
                 MessageBox.Show("折扣金额应大于0！");
                 return;
             }
@@ -124,6 +124,7 @@ namespace DorriVan
             txtDisValue.Text = totalValue.ToString();
             item.TaxRate = Items[0].TaxRate;
             IncludeTax = Items[0].IncludeTax;
+            item.IncludeTax = IncludeTax;
 
             this.txtDisCount.Text = DisCount.ToString();
 
@@ -169,14 +170,14 @@ namespace DorriVan
                 item.Money = totalValue;
 
                 // Rate is stored as a fraction: entering 10 gives 0.1.
-                item.DisRate = NumberUtil.div(double.Parse(this.txtDisRate.Text), 100);
+                item.DisRate = NumberUtil.div(toDouble(this.txtDisRate.Text), 100);
                 item.Tax = this.reCalTaxByValue(item.Money, item.TaxRate, item.IncludeTax);
                 item.DisValue = NumberUtil.mul(item.DisRate, item.Money);
 
                 this.txtTotalValue.Text = item.Money.ToString();
                 // The amount box is only overwritten when a positive rate exists, so a typed
                 // amount survives count changes at rate 0.
-                if (double.Parse(this.txtDisRate.Text) > 0) {
+                if (toDouble(this.txtDisRate.Text) > 0) {
                     this.txtDisValue.Text = item.DisValue.ToString();
                 }
             }
@@ -268,7 +269,7 @@ namespace DorriVan
             try {
                 fixValue = toDouble(this.txtDisValue.Text);
             } catch (Exception) {
-                this.txtDisRate.Text = item.DisRate.ToString();
+                this.txtDisValue.Text = item.DisValue.ToString();
             }
             if (fixValue != 0) {
                 changeCount = true;

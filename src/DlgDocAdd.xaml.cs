@@ -446,18 +446,40 @@ namespace DorriVan
 
                     MDocument dm = new MDocument();
                     // An existing document is replaced: the stored copy with this number is
-                    // deleted, then the whole document and its lines are inserted again.
+                    // deleted, then the whole document and its lines are inserted again. Should
+                    // that fail, the stored copy is put back.
+                    DODocument stored = null;
+                    List<DODocumentItem> storedItems = null;
                     if (this.doc.DocumentId > 0)
                     {
+                        stored = dm.FindDoc(this.doc.DocumentNr);
+                        storedItems = dm.FindItem(this.doc.DocumentNr);
                         dm.Delete(this.doc.DocumentNr);
                     }
 
-                    if (dm.InsertDoc(this.doc, this.doc.Items))
+                    bool saved = false;
+                    try
+                    {
+                        saved = dm.InsertDoc(this.doc, this.doc.Items);
+                    }
+                    finally
+                    {
+                        if (!saved && stored != null)
+                        {
+                            dm.InsertDoc(stored, storedItems);
+                            if (stored.Issued) dm.Issued(stored.DocumentNr);
+                        }
+                    }
+                    if (saved)
                     {
                         this.DialogResult = true;
                         // Reloaded so ModiDoc returns the stored version.
                         this.doc = dm.FindDoc(this.doc.DocumentNr);
                         this.ofClose();
+                    }
+                    else
+                    {
+                        MessageBox.Show("保存单据时出现错误");
                     }
                 }
                 else

@@ -300,6 +300,16 @@ namespace DorriVan {
                     string spec = txtSpec.Text.Trim();
                     string tax = txtTax.Text.Trim();
                     string taxRate = txtTaxRate.Text.Trim();
+                    double rate;
+                    try
+                    {
+                        rate = toDouble(taxRate);
+                    }
+                    catch (Exception)
+                    {
+                        MessageBox.Show("税率必须为数字");
+                        return;
+                    }
                     if (name.Length == 0)
                     {
                         MessageBox.Show("商品名称不能为空");
@@ -312,14 +322,14 @@ namespace DorriVan {
                     {
                         MessageBox.Show("金额不能为空");
                     }
-                    else if (toDouble(taxRate) == 0)
+                    else if (rate == 0)
                     {
                         MessageBox.Show("税率不能为0");
                     }
                     else
                     {
                         tempItem.ProductName = name;
-                        tempItem.ProductNr = pro.ProductNr;
+                        if (pro != null) tempItem.ProductNr = pro.ProductNr;
                         tempItem.Quantity = double.Parse(qty);
                         tempItem.Unit = unit;
                         tempItem.Spec = spec;
@@ -428,7 +438,8 @@ namespace DorriVan {
                 {
                     tempItem.Price = price;
                     tempItem.Money = NumberUtil.mul(tempItem.Price, tempItem.Quantity);
-                    tempItem.TaxRate = toDouble(txtTaxRate.Text);
+                    // An item that came with a rate keeps it, for the rate check on save.
+                    if (!hasItems) tempItem.TaxRate = toDouble(txtTaxRate.Text);
                     tempItem.Tax = reCalTaxByValue(tempItem.Money, tempItem.TaxRate, tempItem.IncludeTax);
                     setValueText(tempItem, txtPrice);
                 }

@@ -48,7 +48,7 @@ namespace DorriVan
             }
             catch (Exception e2)
             {
-                MessageBox.Show("更新失败", e2.Message);
+                MessageBox.Show(e2.Message, "更新失败");
             }
         }
 
@@ -102,6 +102,13 @@ namespace DorriVan
 
             //更新
             MProduct mp = new MProduct();
+            // A code that another product already uses is refused, as DlgProAdd refuses it.
+            DOProduct same = mp.FindDOByNr(ps.ProductNr);
+            if (same != null && same.ProductId != ps.ProductId)
+            {
+                MessageBox.Show("编码已存在，保存失败！");
+                return;
+            }
             if (mp.Update(ps) > 0)
             {
                 // After a successful update, Pro returns the record reloaded by its code rather

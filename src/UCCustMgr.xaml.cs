@@ -65,9 +65,12 @@ namespace DorriVan
             if (this.dataGrid1.SelectedItems.Count > 0)
             {
                 DOCustomer c = null;
-                for (int i = 0; i < this.dataGrid1.SelectedItems.Count; i++)
+                // The selection is copied first, since rebinding the grid below clears it.
+                DOCustomer[] selected = new DOCustomer[this.dataGrid1.SelectedItems.Count];
+                this.dataGrid1.SelectedItems.CopyTo(selected, 0);
+                for (int i = 0; i < selected.Length; i++)
                 {
-                    c = (DOCustomer)this.dataGrid1.SelectedItems[0];
+                    c = selected[i];
                     DlgCustModify dlg = new DlgCustModify();
                     dlg.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     dlg.CustomerNr = c.CustomerNr;
@@ -174,13 +177,14 @@ namespace DorriVan
                     this.btImport.IsEnabled = true;
                     return;
                 }
-                // If reading fails, dt stays null and the save step below runs on it, so a second
-                // error message follows.
+                // If reading fails, its error is shown and nothing is saved.
                 dt = ofImportCust(dt, fileName);
             }
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show("处理出错：" + ex.Message);
+                this.btImport.IsEnabled = true;
+                return;
             }
             try
             {
@@ -238,10 +242,9 @@ namespace DorriVan
                             {
                                 if (j % 2 == 0)
                                 {
-                                    // '/' in a header becomes a space before trimming, so the
-                                    // resulting names must match the column names used in
-                                    // ofSaveCust.
-                                    dt.Columns.Add(lineTexts[j].Replace('/', ' ').Trim());
+                                    // '/' in a header is dropped before trimming, so "地址/电话"
+                                    // matches the "地址电话" column used in ofSaveCust.
+                                    dt.Columns.Add(lineTexts[j].Replace("/", "").Trim());
                                 }
                             }
                         }
@@ -321,10 +324,12 @@ namespace DorriVan
 
         /// <summary>
         /// Every column named here must exist in the header line, or the DataRow indexer throws.
-        /// Rows are saved one by one, so a failure midway leaves the earlier rows saved.
+        /// Rows are saved one by one, so a failure midway leaves the earlier rows saved. An empty
+        /// file gives no table and nothing to save.
         /// </summary>
         private void ofSaveCust(System.Data.DataTable dt)
         {
+            if (dt == null) return;
             MCustomer mc = new MCustomer();
             for (int i = 0; i < dt.Rows.Count; i++)
             {

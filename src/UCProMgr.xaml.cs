@@ -78,10 +78,13 @@ namespace DorriVan
             if (dataGrid1.SelectedItems.Count > 0)
             {
                 DOProduct pro = null;
+                // The selection is copied first, since rebinding the grid below clears it.
+                DOProduct[] selected = new DOProduct[dataGrid1.SelectedItems.Count];
+                dataGrid1.SelectedItems.CopyTo(selected, 0);
 
-                for (int i = 0; i < dataGrid1.SelectedItems.Count; i++)
+                for (int i = 0; i < selected.Length; i++)
                 {
-                    pro = (DOProduct)dataGrid1.SelectedItems[0];
+                    pro = selected[i];
                     DlgProModify daModify = new DlgProModify();
                     daModify.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     daModify.ProductNameNew = pro.ProductName;
@@ -159,12 +162,13 @@ namespace DorriVan
                     else
                     {
                         // Deletion stops at the first failure. Products already deleted stay
-                        // deleted in the store and in the list.
+                        // deleted in the store and in the list, and the grid is rebound below.
                         MessageBox.Show("删除失败！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        return;
+                        break;
                     }
                 }
-                // The grid is rebound once, after all deletions, instead of after each one.
+                // The grid is rebound once, after all deletions or the first failure, instead of
+                // after each one.
                 dataGrid1.ItemsSource = null;
                 dataGrid1.ItemsSource = pros;
             }

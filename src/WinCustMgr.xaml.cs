@@ -73,11 +73,13 @@ namespace DorriVan
             if (dataGrid1.SelectedItems.Count > 0)
             {
                 DOCustomer cSelect = null;
-                // This loop runs once per selected row, but it always reads SelectedItems[0], so
-                // the same customer is edited once for each selected row.
-                for (int i = 0; i < dataGrid1.SelectedItems.Count;i++ )
+                // Each selected row is edited in turn. The selection is copied first, since
+                // rebinding the grid below clears it.
+                DOCustomer[] selected = new DOCustomer[dataGrid1.SelectedItems.Count];
+                dataGrid1.SelectedItems.CopyTo(selected, 0);
+                for (int i = 0; i < selected.Length;i++ )
                 {
-                     cSelect = (DOCustomer)dataGrid1.SelectedItems[0];
+                     cSelect = selected[i];
                     DlgCustModify dlg = new DlgCustModify();
                     dlg.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     dlg.CustomerNr = cSelect.CustomerNr;
@@ -258,10 +260,9 @@ namespace DorriVan
                             {
                                 if (j % 2 == 0)
                                 {
-                                    // A '/' in a header is turned into a space and the header is
-                                    // trimmed, so "地址/电话" would become "地址 电话". That would not
-                                    // match the "地址电话" column read in ofSaveCust.
-                                    dt.Columns.Add(line[j].Replace('/', ' ').Trim());
+                                    // A '/' in a header is dropped and the header is trimmed, so
+                                    // "地址/电话" becomes "地址电话", the column read in ofSaveCust.
+                                    dt.Columns.Add(line[j].Replace("/", "").Trim());
                                 }
                             }
                         }

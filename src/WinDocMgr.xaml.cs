@@ -77,9 +77,10 @@ namespace DorriVan
             {
                 MDocument mdoc = new MDocument();
                 DODocument docTemp = (DODocument)dataGrid1.SelectedItems[0];
-                // The stored items are added to the selected object's Items before the edit dialog
+                // The stored items replace the selected object's Items before the edit dialog
                 // receives it.
                 List<DODocumentItem> items = mdoc.FindItem(docTemp.DocumentNr);
+                docTemp.Items.Clear();
                 foreach (DODocumentItem item in items)
                 {
                     docTemp.Items.Add(item);

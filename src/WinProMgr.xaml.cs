@@ -67,9 +67,12 @@ namespace DorriVan
             if (dataGrid1.SelectedItems.Count > 0)
             {
                 DOProduct pro = null;
-                for (int i = 0; i < dataGrid1.SelectedItems.Count; i++)
+                // The selection is copied first, since rebinding the grid below clears it.
+                DOProduct[] selected = new DOProduct[dataGrid1.SelectedItems.Count];
+                dataGrid1.SelectedItems.CopyTo(selected, 0);
+                for (int i = 0; i < selected.Length; i++)
                 {
-                    pro = (DOProduct)dataGrid1.SelectedItems[0];
+                    pro = selected[i];
                     DlgProModify dlgProModify = new DlgProModify();
                     dlgProModify.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
                     dlgProModify.ProductNameNew = pro.ProductName;
@@ -128,7 +131,7 @@ namespace DorriVan
         {
             CL.MProduct mpro = new CL.MProduct();
             // Stops at the first failed delete. Products deleted before it stay deleted in the
-            // database and are gone from pros.
+            // database and are gone from pros, and the grid is rebound either way.
             int selectRows = dataGrid1.SelectedItems.Count;
             DOProduct pro = null;
             if (dataGrid1.Items.Count > 0)
@@ -144,7 +147,7 @@ namespace DorriVan
                     else
                     {
                         System.Windows.Forms.MessageBox.Show("删除失败！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        return;
+                        break;
                     }
                 }
                 this.dataGrid1.ItemsSource = null;
@@ -383,6 +386,8 @@ namespace DorriVan
             CL.CSQLWhere where = new CL.CSQLWhere();
             CL.MProduct mpro = new CL.MProduct();
             this.pros = mpro.FindPros(where);
+            this.dataGrid1.ItemsSource = null;
+            this.dataGrid1.ItemsSource = pros;
         }
     }
 }

@@ -58,7 +58,7 @@ namespace DorriVan
             }
             catch (System.Exception ex)
             {
-                MessageBox.Show("更新失败", ex.Message);
+                MessageBox.Show(ex.Message, "更新失败");
             }
         }
 
