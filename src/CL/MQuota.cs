@@ -20,15 +20,17 @@ namespace DorriVan.CL
             OleDbDataReader dr = cmd.ExecuteReader();
             if (dr.Read())
             {
-                return new DOQuota()
+                DOQuota quota = new DOQuota()
                 {
                     Qid = dr.GetInt32(0),
                     InvType = dr.GetInt32(1),
                     MaxValue = dr.GetDouble(2)
                 };
+                dr.Close();
+                return quota;
             }
-            else
-                return null;
+            dr.Close();
+            return null;
         }
     }
 }
