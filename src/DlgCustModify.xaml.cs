@@ -10,7 +10,7 @@ using System.Windows.Documents;
 namespace DorriVan
 {
     /// <summary>
-    /// dlgcustmodify.xaml 的交互逻辑
+    /// DlgCustModify.xaml 的交互逻辑
     /// </summary>
     public partial class DlgCustModify : Window
     {
