@@ -1,3 +1,0 @@
-namespace Microsoft.Office.Interop.Excel
-{
-}
