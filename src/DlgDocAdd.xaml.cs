@@ -522,8 +522,7 @@ namespace DorriVan
                 // doc.IncludeTax and, if lines exist, rewrites their Money and Price.
                 this.cbIncludeTax.SelectedIndex = 0;
                 this.cbInvType.SelectedIndex = 0;
-                DateTime now = new DateTime();
-                now = DateTime.Now;
+                DateTime now = DateTime.Now;
                 // Number from local time to the second, e.g. a document opened at 14:05:09 gets a
                 // number ending in "140509".
                 this.txtDocNr.Text = now.ToString("yyyyMMddHHmmss");

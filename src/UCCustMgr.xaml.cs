@@ -132,10 +132,9 @@ namespace DorriVan
                 for (int i = 0; i < items; i++)
                 {
                     mItem = (DOCustomer)this.dataGrid1.SelectedItems[i];
-                    int k = mItem.CustomerId;
                     // Stops at the first failed delete; customers deleted before it stay deleted
                     // in the database and removed from the list.
-                    if (mCust.Delete(k))
+                    if (mCust.Delete(mItem.CustomerId))
                     {
                         cs.Remove(mItem);
                     }
@@ -212,8 +211,7 @@ namespace DorriVan
         private System.Data.DataTable ofImportCust(System.Data.DataTable dt, string fileName)
         {
             // ReadTextFile returns null for an empty file.
-            dt = ReadTextFile(fileName);
-            return dt;
+            return ReadTextFile(fileName);
         }
 
         private System.Data.DataTable ReadTextFile(String FileName)
@@ -376,8 +374,7 @@ namespace DorriVan
             CSQLWhere sqlWhere = new CSQLWhere();
 
             MCustomer mc = new MCustomer();
-            List<DOCustomer> custs = mc.FindCusts(sqlWhere);
-            cs = custs;
+            cs = mc.FindCusts(sqlWhere);
             this.dataGrid1.ItemsSource = null;
             this.dataGrid1.ItemsSource = cs;
         }

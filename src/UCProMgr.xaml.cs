@@ -38,7 +38,7 @@ namespace DorriVan
             bool? flag = dlg.ShowDialog();
             // The dialog result is true only when the user confirmed; null and false both skip
             // this block.
-            if (flag.GetValueOrDefault() && flag.HasValue)
+            if (flag == true)
             {
                 pros = dlg.ProsResult;
                 dataGrid1.ItemsSource = null;
@@ -53,7 +53,7 @@ namespace DorriVan
             DlgProAdd dlg = new DlgProAdd();
             dlg.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             bool? flag = dlg.ShowDialog();
-            if (flag.GetValueOrDefault() && flag.HasValue)
+            if (flag == true)
             {
                 DOProduct doPro = dlg.Pro;
                 if (pros != null)
@@ -98,7 +98,7 @@ namespace DorriVan
                     // The dialog takes the tax flag as display text rather than a bool.
                     daModify.IncludeTax = pro.IncludeTax ? "含税" : "不含税";
                     bool? flag = daModify.ShowDialog();
-                    if (flag.GetValueOrDefault() && flag.HasValue)
+                    if (flag == true)
                     {
                         DOProduct objPro = daModify.Pro;
                         
@@ -151,9 +151,7 @@ namespace DorriVan
                 for (int i = 0; i < cnt; i++)
                 {
                     pro = (DOProduct)dataGrid1.SelectedItems[i];
-                    int prod_id = pro.ProductId;
-                    bool flag = mpro.Delete(prod_id);
-                    if (flag)
+                    if (mpro.Delete(pro.ProductId))
                     {
                         // Removing an item from the List does not notify the grid, so
                         // SelectedItems stays stable for the rest of the loop.
@@ -240,8 +238,7 @@ namespace DorriVan
 
         private DataTable ofImportPro(DataTable dt,string fileName)
         {
-            dt = ReadTextFile(fileName);
-            return dt;
+            return ReadTextFile(fileName);
         }
 
         /// <param name="FileName">文件名,带全路径（包含文件名）</param>
@@ -375,7 +372,7 @@ namespace DorriVan
                 String includeTax = dt.Rows[i]["含税价标志"].ToString();
                 // Only the exact text "0" means the price excludes tax. Any other value, including
                 // an empty one, is treated as tax-inclusive.
-                pro.IncludeTax = (includeTax.Equals("0") ? 0 : 1) != 0;
+                pro.IncludeTax = !includeTax.Equals("0");
                 // Rows are saved one at a time. If a later row fails, the earlier rows stay saved.
                 mPro.InsertOrUpdate(pro);
             }

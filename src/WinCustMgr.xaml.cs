@@ -149,11 +149,10 @@ namespace DorriVan
                 {
 
                     cSelect = (DOCustomer)dataGrid1.SelectedItems[i];
-                    int cId = cSelect.CustomerId;
                     // Each row is deleted in the database first and removed from the list only
                     // when that succeeds. The first failure stops the loop, so earlier rows stay
                     // deleted and the grid is not rebuilt.
-                    if (m.Delete(cId))
+                    if (m.Delete(cSelect.CustomerId))
                     {
                         cs.Remove(cSelect);
                     }
@@ -234,8 +233,7 @@ namespace DorriVan
         private DataTable ofImportCust(DataTable dt, string fileName)
         {
             // The incoming dt argument is discarded, so callers may pass null.
-            dt = ReadTextFile(fileName);
-            return dt;
+            return ReadTextFile(fileName);
         }
 
         private DataTable ReadTextFile(string FileName)

@@ -139,8 +139,7 @@ namespace DorriVan
                 for (int i = 0; i < selectRows; i++)
                 {
                     pro = (DOProduct)dataGrid1.SelectedItems[i];
-                    int proId = pro.ProductId;
-                    if (mpro.Delete(proId))
+                    if (mpro.Delete(pro.ProductId))
                     {
                         pros.Remove(pro);
                     }
@@ -207,12 +206,10 @@ namespace DorriVan
         private DataTable ofImportPro(DataTable dt)
         {
             //选择文件
-            string filter;
             string fileName;
-            filter = "文本(*.txt)|*.txt";
             System.Windows.Forms.OpenFileDialog openFileD = new System.Windows.Forms.OpenFileDialog();
             openFileD.Title = "选择文件";
-            openFileD.Filter = filter;
+            openFileD.Filter = "文本(*.txt)|*.txt";
             if (openFileD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 fileName = openFileD.FileName;
@@ -223,8 +220,7 @@ namespace DorriVan
                 System.Windows.MessageBox.Show("请选择文件！");
                 return null;
             }            
-            dt = ReadTextFile(fileName);
-            return dt;            
+            return ReadTextFile(fileName);
         }
 
 

@@ -141,7 +141,7 @@ namespace DorriVan.BL
       /// </summary>
       public double getTotalValueIncTax()
       {
-          double re = (double)0;
+          double re = 0;
           foreach (DODocumentItem doItem in Items)
           {
               re = NumberUtil.add(re, doItem.getValueIncTax());
@@ -151,7 +151,7 @@ namespace DorriVan.BL
 
       public double getTotalValueExTax()
       {
-          double re = (double)0;
+          double re = 0;
           foreach (DODocumentItem doItem in Items)
           {
               re = NumberUtil.add(re, doItem.getValueExTax());
@@ -161,7 +161,7 @@ namespace DorriVan.BL
 
       public double getTotalTax()
       {
-          double re = (double)0;
+          double re = 0;
           foreach (DODocumentItem doItem in Items)
           {
               re = NumberUtil.add(re, doItem.Tax);
@@ -183,7 +183,7 @@ namespace DorriVan.BL
           int mod = Items.Count % 8;
           int pages = mod == 0 ? times : times + 1;
           int lineNo = 0;
-          double thMoney = (double)0;
+          double thMoney = 0;
           for (int i = 0; i < pages; i++)
           {
               PrintData pd = new PrintData(PageHeight, PageWidth, printerName, leftOffset, topOffset);
@@ -192,7 +192,7 @@ namespace DorriVan.BL
               lineNo = 0;
               // The footer total is reset per page, so it covers only that page's items, not the
               // whole document.
-              thMoney = (double)0;
+              thMoney = 0;
               // This is the last, partly filled page. Its loop stops at Items.Count instead of at
               // the next multiple of 8.
               if (8 * (i + 1) > Items.Count)
@@ -202,8 +202,7 @@ namespace DorriVan.BL
                       thMoney = NumberUtil.add(thMoney, Items[j].getValueIncTax());
                       for (int k = 0; k < 8; k++)
                       {
-                          PrintItem pi = getPrintItem(lineNo, j, k);
-                          pd.Items.Add(pi);
+                          pd.Items.Add(getPrintItem(lineNo, j, k));
                       }
                       lineNo++;
                   }
@@ -215,8 +214,7 @@ namespace DorriVan.BL
                       thMoney = NumberUtil.add(thMoney, Items[j].getValueIncTax());
                       for (int k = 0; k < 8; k++)
                       {
-                          PrintItem pi = getPrintItem(lineNo, j, k);
-                          pd.Items.Add(pi);
+                          pd.Items.Add(getPrintItem(lineNo, j, k));
                       }
                       lineNo++;
                   }

@@ -72,13 +72,11 @@ namespace DorriVan.CL
             // such as a boxed int or double, is converted.
             if (o.GetType() == typeof(decimal))
             {
-                decimal _s = (decimal)o;
-                return (double)_s;
+                return (double)(decimal)o;
             }
             else if (o.GetType() == typeof(String))
             {
-                String sv=(string)o;
-                return Double.Parse(sv);
+                return Double.Parse((string)o);
             }
             else
             return Convert.ToDouble(o);

@@ -40,7 +40,7 @@ namespace DorriVan.CL
         {
             get
             {
-                return (ICollection)this.keys;
+                return this.keys;
             }
         }
 

@@ -118,7 +118,6 @@ namespace DorriVan.CL
                 // "C:\in" + "a.txt" gives "C:\ina.txt". The local file is created or truncated
                 // only once the server has answered with the file.
                 outputStream = new FileStream(localPath + localFileName, FileMode.Create);
-                long cl = response.ContentLength;
                 int bufferSize = 2048;
                 int readCount;
                 byte[] buffer = new byte[bufferSize];

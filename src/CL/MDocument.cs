@@ -237,11 +237,9 @@ namespace DorriVan.CL
         /// </summary>
         public bool InsertDoc(DODocument doc, List<DODocumentItem> docItem)
         {
-            Exception ex;
             if (doc == null || docItem == null || docItem.Count == 0)
             {
-                ex = new Exception("insert 对象不得为空！");
-                throw ex;
+                throw new Exception("insert 对象不得为空！");
             }
            
             String sqlText = 
@@ -339,8 +337,7 @@ namespace DorriVan.CL
                 }
                 catch (Exception e2)
                 {
-                   Exception e3 = new Exception (e.Message+" "+e2.Message);
-                   throw e3;
+                   throw new Exception (e.Message+" "+e2.Message);
                 }
             }
             return true;
@@ -398,8 +395,7 @@ namespace DorriVan.CL
                 }
                 catch (Exception e2)
                 {
-                    Exception e3 = new Exception(e.Message + " " + e2.Message);
-                    throw e3;
+                    throw new Exception(e.Message + " " + e2.Message);
                 }
             }
 
@@ -423,7 +419,7 @@ namespace DorriVan.CL
             myCommand1.Parameters.Add("@Issued", OleDbType.Boolean).Value = true;
             myCommand1.Parameters.Add("@DocumentNr", OleDbType.Char).Value = docNr;
             try{
-            int t=myCommand1.ExecuteNonQuery();
+            myCommand1.ExecuteNonQuery();
             myTrans.Commit();
             }
             catch{

@@ -213,8 +213,7 @@ namespace DorriVan.CL
                 }
                 catch (Exception exrb)
                 {
-                    Exception inner = new Exception(exrb.Message, ex);
-                    throw inner;
+                    throw new Exception(exrb.Message, ex);
                 }
                 throw;
             }

@@ -115,9 +115,9 @@ namespace DorriVan.CL
 			cmd.Parameters.Add("@ProductNr", OleDbType.Char).Value = prod.ProductNr;
             cmd.Parameters.Add("@ProductName", OleDbType.Char).Value = prod.ProductName == null ? "" : prod.ProductName;
 			cmd.Parameters.Add("@Price", OleDbType.Numeric).Value = prod.Price;
-            cmd.Parameters.Add("@Spec", OleDbType.Char).Value = (prod.Spec == null ? "" : (object)prod.Spec);
-            cmd.Parameters.Add("@Unit", OleDbType.Char).Value = (prod.Unit == null ? "" : (object)prod.Unit);
-            cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = (prod.IssueProductName == null ? "" : (object)prod.IssueProductName);
+            cmd.Parameters.Add("@Spec", OleDbType.Char).Value = prod.Spec == null ? "" : prod.Spec;
+            cmd.Parameters.Add("@Unit", OleDbType.Char).Value = prod.Unit == null ? "" : prod.Unit;
+            cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = prod.IssueProductName == null ? "" : prod.IssueProductName;
             cmd.Parameters.Add("@TaxItem", OleDbType.Char).Value = taxitem;
             cmd.Parameters.Add("@TaxRate", OleDbType.Numeric).Value = prod.TaxRate;
             cmd.Parameters.Add("@IncludeTax", OleDbType.Boolean).Value = prod.IncludeTax;
@@ -214,12 +214,12 @@ namespace DorriVan.CL
                     + ",t.TaxRate = ?,t.IncludeTax = ?"
                     + " WHERE t.ProductId = ?";
                 OleDbCommand cmd = new OleDbCommand(sql, this.Conn);
-                cmd.Parameters.Add("@ProductNr", OleDbType.Char).Value = (prod.ProductNr == null ? "" : (object)prod.ProductNr);
+                cmd.Parameters.Add("@ProductNr", OleDbType.Char).Value = prod.ProductNr == null ? "" : prod.ProductNr;
                 cmd.Parameters.Add("@ProductName", OleDbType.Char).Value = prod.ProductName;
-                cmd.Parameters.Add("@Spec", OleDbType.Char).Value = (prod.Spec == null ? "" : (object)prod.Spec);
+                cmd.Parameters.Add("@Spec", OleDbType.Char).Value = prod.Spec == null ? "" : prod.Spec;
                 cmd.Parameters.Add("@Price", OleDbType.Numeric).Value = prod.Price;
-                cmd.Parameters.Add("@Unit", OleDbType.Char).Value = (prod.Unit == null ? "" : (object)prod.Unit);
-                cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = (prod.IssueProductName == null ? "" : (object)prod.IssueProductName);
+                cmd.Parameters.Add("@Unit", OleDbType.Char).Value = prod.Unit == null ? "" : prod.Unit;
+                cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = prod.IssueProductName == null ? "" : prod.IssueProductName;
                 cmd.Parameters.Add("@TaxItem", OleDbType.Char).Value = taxitem;
                 cmd.Parameters.Add("@TaxRate", OleDbType.Numeric).Value = prod.TaxRate;
                 cmd.Parameters.Add("@IncludeTax", OleDbType.Boolean).Value = prod.IncludeTax;
@@ -262,10 +262,10 @@ namespace DorriVan.CL
                 OleDbCommand cmd = new OleDbCommand(sql, this.Conn);
                 cmd.Parameters.Add("@ProductNr", OleDbType.Char).Value = productNr;
                 cmd.Parameters.Add("@ProductName", OleDbType.Char).Value = prod.ProductName;
-                cmd.Parameters.Add("@Spec", OleDbType.Char).Value = (prod.Spec == null ? "" : (object)prod.Spec);
+                cmd.Parameters.Add("@Spec", OleDbType.Char).Value = prod.Spec == null ? "" : prod.Spec;
                 cmd.Parameters.Add("@Price", OleDbType.Numeric).Value = prod.Price;
-                cmd.Parameters.Add("@Unit", OleDbType.Char).Value = (prod.Unit == null ? "" : (object)prod.Unit);
-                cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = (prod.IssueProductName == null ? "" : (object)prod.IssueProductName);
+                cmd.Parameters.Add("@Unit", OleDbType.Char).Value = prod.Unit == null ? "" : prod.Unit;
+                cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = prod.IssueProductName == null ? "" : prod.IssueProductName;
                 cmd.Parameters.Add("@TaxItem", OleDbType.Char).Value = taxitem;
                 cmd.Parameters.Add("@TaxRate", OleDbType.Numeric).Value = prod.TaxRate;
                 cmd.Parameters.Add("@IncludeTax", OleDbType.Boolean).Value = prod.IncludeTax;
@@ -282,9 +282,9 @@ namespace DorriVan.CL
                 cmd.Parameters.Add("@ProductNr", OleDbType.Char).Value = productNr;
                 cmd.Parameters.Add("@ProductName", OleDbType.Char).Value = prod.ProductName;
                 cmd.Parameters.Add("@Price", OleDbType.Numeric).Value = prod.Price;
-                cmd.Parameters.Add("@Spec", OleDbType.Char).Value = (prod.Spec == null ? "" : (object)prod.Spec);
-                cmd.Parameters.Add("@Unit", OleDbType.Char).Value = (prod.Unit == null ? "" : (object)prod.Unit);
-                cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = (prod.IssueProductName == null ? "" : (object)prod.IssueProductName);
+                cmd.Parameters.Add("@Spec", OleDbType.Char).Value = prod.Spec == null ? "" : prod.Spec;
+                cmd.Parameters.Add("@Unit", OleDbType.Char).Value = prod.Unit == null ? "" : prod.Unit;
+                cmd.Parameters.Add("@IssueProductName", OleDbType.Char).Value = prod.IssueProductName == null ? "" : prod.IssueProductName;
                 cmd.Parameters.Add("@TaxItem", OleDbType.Char).Value = taxitem;
                 cmd.Parameters.Add("@TaxRate", OleDbType.Numeric).Value = prod.TaxRate;
                 cmd.Parameters.Add("@IncludeTax", OleDbType.Boolean).Value = prod.IncludeTax;
