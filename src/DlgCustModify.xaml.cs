@@ -102,8 +102,8 @@ namespace DorriVan
                 CSQLWhere sqlWhere = new CSQLWhere();
                 sqlWhere.addItem("CustomerNr", "CustomerNr=?", OleDbType.WChar, cs.CustomerNr);
                 sqlWhere.addItem("CustomerName", "CustomerName=?", OleDbType.WChar, cs.CustomerName);
-                List<DOCustomer> docs = m.FindCusts(sqlWhere);
-                if (docs != null && docs.Count > 0) cs = docs[0];
+                List<DOCustomer> custs = m.FindCusts(sqlWhere);
+                if (custs != null && custs.Count > 0) cs = custs[0];
                 this.DialogResult = true;
                 this.Close();
             }

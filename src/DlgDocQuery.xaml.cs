@@ -29,12 +29,12 @@ namespace DorriVan
             get { return isChecked; }
         }
 
-        public DateTime dtStr1
+        public DateTime DateSt
         {
             get { return dateSt; }
         }
 
-        public DateTime dtEnd1
+        public DateTime DateEnd
         {
             get { return dateEnd; }
         }

@@ -19,7 +19,7 @@ namespace DorriVan
         public int ProductId { set { ps.ProductId = value; } }
         public string ProductNr { set { this.txtProNr.Text = value; } }
         public double Price { set { this.txtPrice.Text = value.ToString(); } }
-        public string ProductNameNew { set { this.txtProName.Text = value; } }
+        public string ProductName { set { this.txtProName.Text = value; } }
         public string Spec { set { this.txtSpec.Text = value; } }
         public string Unit { set { this.txtUnit.Text = value; } }
         public string IssueProductName { set { this.txtProIssueName.Text = value; } }

@@ -45,8 +45,8 @@ namespace DorriVan
                 isChecked = dQuery.IsChecked;
                 if (isChecked)
                 {
-                    dtStr = dQuery.dtStr1;
-                    dtEnd = dQuery.dtEnd1;
+                    dtStr = dQuery.DateSt;
+                    dtEnd = dQuery.DateEnd;
                 }
                 docs = dQuery.Docs;
                 dataGrid1.ItemsSource = docs;

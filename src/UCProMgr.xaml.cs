@@ -87,7 +87,7 @@ namespace DorriVan
                     pro = selected[i];
                     DlgProModify daModify = new DlgProModify();
                     daModify.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-                    daModify.ProductNameNew = pro.ProductName;
+                    daModify.ProductName = pro.ProductName;
                     daModify.ProductNr = pro.ProductNr;
                     daModify.Price = pro.Price;
                     daModify.Spec = pro.Spec;
@@ -256,14 +256,14 @@ namespace DorriVan
                         // Only even-indexed fields are kept, so "A~x~B" yields the values A and B.
                         // Header and data rows are filtered the same way, so values line up with
                         // column names by position.
-                        string[] strheard = Line[i].Split('~');
+                        string[] fields = Line[i].Split('~');
                         if (i == 2)
                         {
-                            for (int j = 0; j < strheard.Length; j++)
+                            for (int j = 0; j < fields.Length; j++)
                             {
                                 if (j % 2 == 0)
                                 {
-                                    dt.Columns.Add(strheard[j].Replace('/', ' ').Trim());
+                                    dt.Columns.Add(fields[j].Replace('/', ' ').Trim());
                                 }
                             }
                         }
@@ -271,18 +271,18 @@ namespace DorriVan
                         {
                             // Data lines with 10 or fewer tilde-separated pieces are dropped
                             // silently. This skips blank or short lines without raising an error.
-                            if (strheard.Length > 10)
+                            if (fields.Length > 10)
                             {
                                 DataRow dr = dt.NewRow();
                                 int x = 0;
-                                for (int j = 0; j < strheard.Length; j++)
+                                for (int j = 0; j < fields.Length; j++)
                                 {
                                     if (j % 2 == 0)
                                     {
                                         // A row with more kept fields than the header has columns
                                         // throws here, and the whole import stops before anything
                                         // is saved.
-                                        dr[x] = strheard[j].Trim();
+                                        dr[x] = fields[j].Trim();
                                         x++;
                                     }
 

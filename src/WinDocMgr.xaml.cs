@@ -37,8 +37,8 @@ namespace DorriVan
                 isChecked = dlg.IsChecked;
                 if (isChecked)
                 {
-                    dtStr = dlg.dtStr1;
-                    dtEnd = dlg.dtEnd1;
+                    dtStr = dlg.DateSt;
+                    dtEnd = dlg.DateEnd;
                 }
                 docs = dlg.Docs;
                 dataGrid1.ItemsSource = docs;

@@ -75,7 +75,7 @@ namespace DorriVan
                     pro = selected[i];
                     DlgProModify dlgProModify = new DlgProModify();
                     dlgProModify.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
-                    dlgProModify.ProductNameNew = pro.ProductName;
+                    dlgProModify.ProductName = pro.ProductName;
                     dlgProModify.ProductNr = pro.ProductNr;
                     dlgProModify.Price = pro.Price;
                     dlgProModify.Spec = pro.Spec;
@@ -240,34 +240,34 @@ namespace DorriVan
                     // The first two lines are skipped. Line index 2 holds the column names.
                     for (int i = 2; i < lines.Length; i++)
                     {
-                        string[] strrs = lines[i].Split('~');
+                        string[] fields = lines[i].Split('~');
                         if (i == 2)
                         {
                             //获取表头
-                            for (int j = 0; j < strrs.Length; j++)
+                            for (int j = 0; j < fields.Length; j++)
                             {
                                 // Only even-indexed fields are kept. For example "a~x~b~y~c" gives
                                 // the columns a, b and c. A '/' in a name becomes a space.
                                 if (j % 2 == 0)
                                 {
-                                    dt.Columns.Add(strrs[j].Replace('/', ' ').Trim());
+                                    dt.Columns.Add(fields[j].Replace('/', ' ').Trim());
                                 }
                             }
                         }
                         else
                         {
                             //获取数据 确保商品信息完整
-                            if (strrs.Length > 10)
+                            if (fields.Length > 10)
                             {
                                 DataRow dr = dt.NewRow();
                                 int row = 0;
-                                for (int j = 0; j < strrs.Length; j++)
+                                for (int j = 0; j < fields.Length; j++)
                                 {
                                     if (j % 2 == 0)
                                     {
                                         // Values fill columns by position. A line with more kept
                                         // values than header columns makes the indexer throw.
-                                        dr[row] = strrs[j].Trim();
+                                        dr[row] = fields[j].Trim();
                                         row++;
                                     }
                                 }

@@ -234,7 +234,7 @@ namespace DorriVan.BL
           PrintItem pi = new PrintItem();
           // Rows start two steps below the customer block and go down 70 per row. Row 0 is at
           // -890-110-140 = -1140 and row 7 at -1630, both above the totals line at -1690.
-          pi.Y = orangeY - 110 - 70 * (lineNo + 2);
+          pi.Y = originY - 110 - 70 * (lineNo + 2);
           switch (xNum)
           {
               case 0:
@@ -389,7 +389,7 @@ namespace DorriVan.BL
           pi = new PrintItem();
           // The memo is printed one line (70) above the totals line.
           pi.Data = Memo;
-          pi.X = orangeX;
+          pi.X = originX;
           pi.Y = totalY - 70;
           pi.Width = 1210;
 
@@ -411,7 +411,7 @@ namespace DorriVan.BL
                   pi.Y = totalY - 80 - 80 - 100;
               }
 
-              pi.X = orangeX;
+              pi.X = originX;
               pi.Width = 430;
               data.Items.Add(pi);
 
@@ -427,7 +427,7 @@ namespace DorriVan.BL
                   pi.Y = totalY - 80 - 80 - 100;
               }
 
-              pi.X = orangeX1;
+              pi.X = originX1;
               pi.Width = 430;
               data.Items.Add(pi);
           }
@@ -486,10 +486,10 @@ namespace DorriVan.BL
                   pi.Data = CustomerAddressTel;
               }
 
-              // Two rows 80 apart starting at orangeY. The left column holds name then
+              // Two rows 80 apart starting at originY. The left column holds name then
               // address/phone, the right column tax number then bank account.
-              pi.X = orangeX;
-              pi.Y = orangeY - i * 80;
+              pi.X = originX;
+              pi.Y = originY - i * 80;
               pi.Width = 440;
               data.Items.Add(pi);
 
@@ -503,8 +503,8 @@ namespace DorriVan.BL
                   pi.Data = CustomerBankAccountNr;
               }
 
-              pi.X = orangeX1;
-              pi.Y = orangeY - i * 80;
+              pi.X = originX1;
+              pi.Y = originY - i * 80;
               pi.Width = 440;
               data.Items.Add(pi);
           }
@@ -516,9 +516,9 @@ namespace DorriVan.BL
       /// Form coordinates. A more negative Y is further down the form: the header is at -495, the
       /// customer block at -890, then the item rows, then the totals at -1690.
       /// </summary>
-      private int orangeX = 650;
-      private int orangeY = -890;
-      private int orangeX1 = 1400;
+      private int originX = 650;
+      private int originY = -890;
+      private int originX1 = 1400;
       private int itemX = 300;
       private int totalX = 1255;
       private int totalY = -1690;

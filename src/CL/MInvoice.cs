@@ -95,12 +95,12 @@ namespace DorriVan.CL
         /// Returns the line items whose Id column equals the parent invoice Id; the result is an
         /// empty list when there are none.
         /// </summary>
-        public List<DOInvoiceItem> FindItem(int docId)
+        public List<DOInvoiceItem> FindItem(int invId)
         {
             List<DOInvoiceItem> items = new List<DOInvoiceItem>();
             string strSql = "select Id, Sequence, ItemName, Spec,Unit,Qty,Price,[Money], TaxRate,Tax From tInvoiceItem where Id=?";
             OleDbCommand cmd = new OleDbCommand(strSql, this.Conn);
-            cmd.Parameters.Add("@Id", OleDbType.Integer).Value = docId;
+            cmd.Parameters.Add("@Id", OleDbType.Integer).Value = invId;
             OleDbDataReader reader = cmd.ExecuteReader();
             while (reader.Read())
             {
