@@ -12,13 +12,13 @@ namespace DorriVan.CL
         {
             // The new row's cells are still null while each column is summed, so they add nothing;
             // a column listed twice in countCols would add its first total again.
-            int num = dgView.Rows.Add();
-            dgView.Rows[num].Cells[titCol].Value = "[合计]";
+            int rowIndex = dgView.Rows.Add();
+            dgView.Rows[rowIndex].Cells[titCol].Value = "[合计]";
             for (int i = 0; i < countCols.Length; i++)
             {
-                dgView.Rows[num].Cells[countCols[i]].Value = SumDGViewCol(dgView, countCols[i]);
+                dgView.Rows[rowIndex].Cells[countCols[i]].Value = SumDGViewCol(dgView, countCols[i]);
             }
-            return dgView.Rows[num];
+            return dgView.Rows[rowIndex];
         }
         //汇总表格指定列之和，并添加到表格的最后一行
         //返回最后一行
@@ -54,14 +54,14 @@ namespace DorriVan.CL
         //对数据表中的一列数据进行统计
         public static Double SumColumn(DataTable tb, int col)
         {
-            Double num=0;
+            Double sum=0;
             for (int i = 0; i < tb.Rows.Count; i++)
             {
                 if (System.DBNull.Value == tb.Rows[i][col])
                     continue;
-                num += getValue(tb.Rows[i][col]);
+                sum += getValue(tb.Rows[i][col]);
             }
-            return num;
+            return sum;
 
         }
 
